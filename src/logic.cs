@@ -509,7 +509,7 @@ public class logic : MonoBehaviour
     public void Crop()
     {
         
-        faceImage = sourceImage.texture as Texture2D;
+        faceImage = originalImageTexture;
          // The image is shown as a square as wide as the screen, anchored at the bottom.
          // EyePlacement uses these values to map screen points.
          scaled_width = Screen.width;
@@ -537,7 +537,8 @@ public class logic : MonoBehaviour
         int startY = Mathf.FloorToInt(cropRectangle.y);
         int W = Mathf.FloorToInt(cropRectangle.width);
         int H = Mathf.FloorToInt(cropRectangle.height);
-        // The rectangle starts at 0,0 with the texture's full size, so the whole image is copied.
+        // The rectangle starts at 0,0 with originalImageTexture's full size, so that whole image is
+        // copied.
         Color[] pixels = faceImage.GetPixels(startX, startY, W, H);
         Texture2D targetImage = new Texture2D(W, H);
 
