@@ -307,7 +307,7 @@ public class logic : MonoBehaviour
         Avatar_masky_8.transform.position = new Vector3(-10, Avatar_masky_8.transform.position.y, Avatar_masky_8.transform.position.z);
 
         //random values r/g/b/ 
-        int randomback = UnityEngine.Random.Range(0, 7);
+        int randomback = UnityEngine.Random.Range(0, 8);
         float temp_r = 36/255f;
         float temp_g = 100 / 255f;
         float temp_b = 167 / 255f;
@@ -360,7 +360,7 @@ public class logic : MonoBehaviour
             temp_g = 109 / 255f;
             temp_b = 36 / 255f;
         }
-        if (randomback == 6)
+        if (randomback == 7)
         {
             temp_r = 167 / 255f;
             temp_g = 36 / 255f;
@@ -601,6 +601,7 @@ public class logic : MonoBehaviour
             {
                 if (savedAvarButtons[i] != null)
                 {
+                    Destroy(savedAvarButtons[i].GetComponent<RawImage>().texture);
                     Destroy(savedAvarButtons[i]);
                 }
 

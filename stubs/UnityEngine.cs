@@ -22,9 +22,13 @@ namespace UnityEngine
             return ((GameObject)original).Copy(null);
         }
 
+        // A destroyed texture has nothing to release here.
         public static void Destroy(Object obj)
         {
-            ((GameObject)obj).transform.parent = null;
+            if (obj is GameObject)
+            {
+                ((GameObject)obj).transform.parent = null;
+            }
         }
     }
 
