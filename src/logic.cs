@@ -94,10 +94,10 @@ public class logic : MonoBehaviour
     //VINE BUTTON
     int countVines;
     string[] allVines = new string[1000];
-    private Button[] b = new Button[1000];
+    private Button[] vineButtons = new Button[1000];
 
     //SAVED AVATAR BUTTON
-    GameObject[] savedAvarButtons = new GameObject[100];
+    GameObject[] savedAvatarButtons = new GameObject[100];
     int num_avatars_to_destroy;
 
 
@@ -116,12 +116,12 @@ public class logic : MonoBehaviour
         
         // When recording is unsupported, the start button is hidden so the Everyplay calls are
         // never reached from it.
-        bool isReordingSupported = Everyplay.IsRecordingSupported(); 
-        if(!isReordingSupported)
+        bool isRecordingSupported = Everyplay.IsRecordingSupported(); 
+        if(!isRecordingSupported)
         {
             startRecBut.SetActive(false); 
         }
-        console.text += "\n " +isReordingSupported;
+        console.text += "\n " +isRecordingSupported;
 
         TextAsset txt = (TextAsset)Resources.Load("Vine_Contents", typeof(TextAsset));
         string content = txt.ToString();
@@ -132,24 +132,24 @@ public class logic : MonoBehaviour
 		allVines = removeComments.Split('\n'); 
         countVines = allVines.Length;
 
-        float vaito_x = 71;
-        float vaito_y = 71;
+        float start_x = 71;
+        float start_y = 71;
         float addto_x = 200f;
         for (i = 0; i < countVines; ++i)
         {
             string bigValue = allVines[i];
             GameObject btn = (GameObject)Instantiate(bottomToolbarButton);
             GameObject theTextGO = btn.transform.GetChild(0).gameObject;
-            Text x = theTextGO.GetComponent<Text>();
-            x.text = bigValue;
+            Text btnText = theTextGO.GetComponent<Text>();
+            btnText.text = bigValue;
             btn.transform.parent = bottomToolbarScroll.transform;
             btn.transform.localScale = new Vector3(1,1,1); 
-            btn.transform.localPosition = new Vector3(vaito_x + addto_x * i, vaito_y, 0);
+            btn.transform.localPosition = new Vector3(start_x + addto_x * i, start_y, 0);
 			// The index is copied into a fresh local each pass. The lambda would otherwise capture
 			// the field i and every button would see its final value.
-			string locanswer = i.ToString ();
-			b[i] = btn.GetComponent<Button> ();
-			b[i].onClick.AddListener (() => VineClick(locanswer));
+			string whichVineString = i.ToString ();
+			vineButtons[i] = btn.GetComponent<Button> ();
+			vineButtons[i].onClick.AddListener (() => VineClick(whichVineString));
         }
 
         animator = masky.GetComponent<Animator>(); 
@@ -158,8 +158,8 @@ public class logic : MonoBehaviour
         
         
         //set savedAvatarPanel to empty
-        float temp_y = savedAvatarPanelScroll.GetComponent<RectTransform>().position.x;
-        savedAvatarPanelScroll.GetComponent<RectTransform>().position = new Vector2(temp_y, 0);
+        float temp_x = savedAvatarPanelScroll.GetComponent<RectTransform>().position.x;
+        savedAvatarPanelScroll.GetComponent<RectTransform>().position = new Vector2(temp_x, 0);
 
         float orig_x = eyeOutline.transform.position.x;
         float orig_y = eyeOutline.transform.position.y;
@@ -195,9 +195,9 @@ public class logic : MonoBehaviour
 
     public void rotateImage() 
     {
-        Texture2D npi = sourceImage.texture as Texture2D;
-        npi.Rotate(90.0f);
-        sourceImage.texture = (Texture2D)npi;
+        Texture2D sourceTexture = sourceImage.texture as Texture2D;
+        sourceTexture.Rotate(90.0f);
+        sourceImage.texture = (Texture2D)sourceTexture;
     }
 
 
@@ -265,8 +265,8 @@ public class logic : MonoBehaviour
         // of allVines.
         string valToConvert = "VINES/"+allVines[Int32.Parse(value)];
    
-        AudioClip variable1 = Resources.Load(valToConvert) as AudioClip;
-        salsa.SetAudioClip(variable1);
+        AudioClip vineClip = Resources.Load(valToConvert) as AudioClip;
+        salsa.SetAudioClip(vineClip);
 
         salsa.Play();
 
@@ -599,18 +599,18 @@ public class logic : MonoBehaviour
             int i;
             for (i = 0; i < num_avatars_to_destroy; i++)
             {
-                if (savedAvarButtons[i] != null)
+                if (savedAvatarButtons[i] != null)
                 {
-                    Destroy(savedAvarButtons[i].GetComponent<RawImage>().texture);
-                    Destroy(savedAvarButtons[i]);
+                    Destroy(savedAvatarButtons[i].GetComponent<RawImage>().texture);
+                    Destroy(savedAvatarButtons[i]);
                 }
 
             }
         }
 
         //set everything to 0 
-        float temp_y = savedAvatarPanelScroll.GetComponent<RectTransform>().position.x;
-        savedAvatarPanelScroll.GetComponent<RectTransform>().position = new Vector2(temp_y, 0);
+        float temp_x = savedAvatarPanelScroll.GetComponent<RectTransform>().position.x;
+        savedAvatarPanelScroll.GetComponent<RectTransform>().position = new Vector2(temp_x, 0);
     }
 
     public void loadAvatar()
@@ -633,26 +633,26 @@ public class logic : MonoBehaviour
             {
                 // Two buttons per row: odd numbers go to the left column, even to the right. For
                 // example, avatar 3 gives row 1, column 0.
-                int temp = (i - 1) / 2;
-                int temp_i = 0;
+                int row = (i - 1) / 2;
+                int column = 0;
                 if (i % 2 == 0)
                 {
-                    temp_i = 1; 
+                    column = 1; 
                 }
                  //change img 
                     string result = "SavedAvatarOriginal" + i +".png";
                         byte[] avatar_bytes = File.ReadAllBytes(Application.persistentDataPath + "/allAvatar/" + result);
                         Texture2D current_avatar = new Texture2D(2, 2);
                         current_avatar.LoadImage(avatar_bytes);
-                        savedAvarButtons[i-1] = (GameObject)Instantiate(savedAvatarButton);
-                        RawImage npi = savedAvarButtons[i-1].GetComponent<RawImage>();
-                        npi.texture = current_avatar;
-                        savedAvarButtons[i - 1].transform.parent = savedAvatarPanelScroll.transform;
-                        savedAvarButtons[i - 1].transform.localScale = new Vector3(1, 1, 1);
-                        savedAvarButtons[i - 1].GetComponent<RectTransform>().position = new Vector3(temp_x + addToX * temp_i, temp_y - addToY * temp, 0);
+                        savedAvatarButtons[i-1] = (GameObject)Instantiate(savedAvatarButton);
+                        RawImage avatarImage = savedAvatarButtons[i-1].GetComponent<RawImage>();
+                        avatarImage.texture = current_avatar;
+                        savedAvatarButtons[i - 1].transform.parent = savedAvatarPanelScroll.transform;
+                        savedAvatarButtons[i - 1].transform.localScale = new Vector3(1, 1, 1);
+                        savedAvatarButtons[i - 1].GetComponent<RectTransform>().position = new Vector3(temp_x + addToX * column, temp_y - addToY * row, 0);
 
-                        GameObject avatarBtnObject = savedAvarButtons[i - 1].transform.GetChild(0).gameObject;
-                        GameObject avatarBtnDelObject = savedAvarButtons[i - 1].transform.GetChild(1).gameObject;
+                        GameObject avatarBtnObject = savedAvatarButtons[i - 1].transform.GetChild(0).gameObject;
+                        GameObject avatarBtnDelObject = savedAvatarButtons[i - 1].transform.GetChild(1).gameObject;
                         // This captures a per-pass copy of the number so each button reports its
                         // own avatar.
                         string whichButString = i.ToString();
@@ -750,8 +750,8 @@ public class logic : MonoBehaviour
         num_avatars++;
 
         //get 1 and save it in a png format named in order (1, 2, 3, ... n))
-        Texture2D npi = faceMaterial.mainTexture as Texture2D;
-        var bytes = npi.EncodeToPNG();
+        Texture2D faceTexture = faceMaterial.mainTexture as Texture2D;
+        var bytes = faceTexture.EncodeToPNG();
         var result = "SavedAvatar" + num_avatars + ".png";
         File.WriteAllBytes(Application.persistentDataPath + "/allAvatar/" +result, bytes);
 
@@ -810,14 +810,14 @@ public class logic : MonoBehaviour
     {
         // Both distances must be positive, so the right eye must be right of the left eye and
         // above the lips. Otherwise a scale factor is zero, negative or infinite.
-        float d = (rightEye.x - leftEye.x);
-        float d2 = (rightEye.y - lips.y); 
+        float eye_distance = (rightEye.x - leftEye.x);
+        float eye_to_lips = (rightEye.y - lips.y); 
         
         // The image is rescaled so the eyes end up 200 pixels apart and the eye-to-lips height is
         // 150 pixels. This gives every face the same proportions before cropping. For example, an
         // eye distance of 100 gives scale1 = 2.
-        float scale1 = 200 / d; 
-        float scale2 = 150 / d2;
+        float scale1 = 200 / eye_distance; 
+        float scale2 = 150 / eye_to_lips;
 
         int new_width = (int)(sourceImage.texture.width * scale1);
         int new_height = (int)(sourceImage.texture.height * scale2);
