@@ -137,11 +137,10 @@ public class logic : MonoBehaviour
         float addto_x = 200f;
         for (i = 0; i < countVines; ++i)
         {
-            string bigValue = allVines[i];
             GameObject btn = (GameObject)Instantiate(bottomToolbarButton);
             GameObject theTextGO = btn.transform.GetChild(0).gameObject;
             Text btnText = theTextGO.GetComponent<Text>();
-            btnText.text = bigValue;
+            btnText.text = allVines[i];
             btn.transform.parent = bottomToolbarScroll.transform;
             btn.transform.localScale = new Vector3(1,1,1); 
             btn.transform.localPosition = new Vector3(start_x + addto_x * i, start_y, 0);
@@ -161,10 +160,7 @@ public class logic : MonoBehaviour
         float temp_x = savedAvatarPanelScroll.GetComponent<RectTransform>().position.x;
         savedAvatarPanelScroll.GetComponent<RectTransform>().position = new Vector2(temp_x, 0);
 
-        float orig_x = eyeOutline.transform.position.x;
-        float orig_y = eyeOutline.transform.position.y;
-        float orig_z = eyeOutline.transform.position.z;
-        leftEyeOriginalPos = new Vector3(orig_x, orig_y, orig_z);
+        leftEyeOriginalPos = eyeOutline.transform.position;
 
     }
 
@@ -197,7 +193,7 @@ public class logic : MonoBehaviour
     {
         Texture2D sourceTexture = sourceImage.texture as Texture2D;
         sourceTexture.Rotate(90.0f);
-        sourceImage.texture = (Texture2D)sourceTexture;
+        sourceImage.texture = sourceTexture;
     }
 
 
@@ -254,9 +250,8 @@ public class logic : MonoBehaviour
         masky.transform.localEulerAngles = new Vector3(0f, 180f, 0f); 
         
 
-        int randAnimChosen = 0; 
         // The integer Range excludes the maximum, so the Animator receives a value from 1 to 26.
-        randAnimChosen = UnityEngine.Random.Range(1, 27);
+        int randAnimChosen = UnityEngine.Random.Range(1, 27);
         animator.SetInteger("WhichAnim", randAnimChosen);
        
         salsa = masky2.GetComponent<Salsa3D>();
@@ -375,9 +370,8 @@ public class logic : MonoBehaviour
 
     public void assignRandomIdle() 
     {
-        int randAnimChosen = 0;
         // This gives values from 1 to 13, the idle subset of WhichAnim.
-        randAnimChosen = UnityEngine.Random.Range(1, 14);
+        int randAnimChosen = UnityEngine.Random.Range(1, 14);
         animator.SetInteger("WhichAnim", randAnimChosen);
         Invoke("ResetAnim", 1);
 
@@ -516,7 +510,6 @@ public class logic : MonoBehaviour
          scaled_height = scaled_width;
 
         x_0 = 0;
-        float y_01 = (sourceImage.GetComponent<RectTransform>().sizeDelta.y * sourceImage.GetComponent<RectTransform>().localScale.y - sourceImage.GetComponent<RectTransform>().sizeDelta.y ) /2;
         y_0 = Screen.height - scaled_height;
 
        // Resizes the source texture to 640x640 before its size defines the crop.
@@ -551,11 +544,8 @@ public class logic : MonoBehaviour
         sourceImage.texture = targetImage;
         testRaw.texture = targetImage;
         originalImage = targetImage;
-        float temp_x = leftEyeOriginalPos.x;
-        float temp_y = leftEyeOriginalPos.y;
-        float temp_z = leftEyeOriginalPos.z;
         // Puts the left-eye marker back at its starting spot for a new marking pass.
-        eyeOutline.transform.position = new Vector3(temp_x, temp_y, temp_z);
+        eyeOutline.transform.position = leftEyeOriginalPos;
         eyeOutline.SetActive(true);
         nextButton.SetActive(true);
         cropButton.SetActive(false);
@@ -593,7 +583,6 @@ public class logic : MonoBehaviour
     {
         // Uses the count recorded by the last loadAvatar, so every button it created gets
         // destroyed.
-        int num_avatars_to_destroy = this.num_avatars_to_destroy;
         if (num_avatars_to_destroy > 0)
         {
             int i;
@@ -615,8 +604,7 @@ public class logic : MonoBehaviour
 
     public void loadAvatar()
     {
-        int num_avatars_to_destroy = PlayerPrefs.GetInt("numSavedAvatars");
-        this.num_avatars_to_destroy = num_avatars_to_destroy;
+        num_avatars_to_destroy = PlayerPrefs.GetInt("numSavedAvatars");
         if (num_avatars_to_destroy > 0)
         {
             //number_saved_avatar is the AMOUNT OF AVATARS WE HAVE 
