@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine, UnityEngine.UI, UnityEngine.Events), which cannot run
 // here: only the members that logic, the example and the tests call, acting as the engine does where
-// a job depends on it. Nothing is rendered; PNG and JPEG go through StbImageSharp / StbImageWriteSharp.
+// logic relies on it. Nothing is rendered; PNG and JPEG go through StbImageSharp / StbImageWriteSharp.
 using System;
 using System.Collections.Generic;
 using System.IO;
